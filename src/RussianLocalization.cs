@@ -200,8 +200,7 @@ namespace HorseRussian
             Text label = labelObject.GetComponent<Text>();
             // The label borrows the first font used on the page so it matches the menu. Arial is
             // the fallback only if no font is found.
-            Text[] existing = parent.GetComponentsInChildren<Text>(true);
-            foreach (Text source in existing)
+            foreach (Text source in parent.GetComponentsInChildren<Text>(true))
             {
                 if (source != label && source.font != null) { label.font = source.font; break; }
             }
